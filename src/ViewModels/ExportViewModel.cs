@@ -13,6 +13,7 @@ using System.Windows.Media;
 using Tekla.Structures.Drawing;
 using Tekla.Structures.Model;
 using Teigha.Core;
+using Drawing = Tekla.Structures.Drawing.Drawing;
 
 namespace Dwg.UI.ViewModels
 {
