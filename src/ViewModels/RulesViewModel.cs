@@ -243,10 +243,10 @@ namespace Dwg.UI.ViewModels
 
             // Ascending order, so moving a block up shifts the top item first and the others
             // follow. With selected indices 0 and 1, nothing moves, because index 0 stays where it
-            // is.
+            // is and a rule does not pass a selected rule above it.
             foreach (var index in selectedIndices.OrderByDescending(a => a).Reverse())
             {
-                if (index > 0)
+                if (index > 0 && !this.selectedRules.Contains(this.Rules[index - 1]))
                 {
                     // Indices were captured before any move, so they stay correct only because
                     // each move shifts a rule into a slot already handled.
@@ -269,8 +269,8 @@ namespace Dwg.UI.ViewModels
             foreach (var index in selectedIndices.OrderByDescending(a => a))
             {
                 // -1 means the selected item is no longer in Rules; the last rule cannot move
-                // down.
-                if (index != -1 && index < this.Rules.Count - 1)
+                // down, nor can a rule pass a selected rule below it.
+                if (index != -1 && index < this.Rules.Count - 1 && !this.selectedRules.Contains(this.Rules[index + 1]))
                 {
                     this.Rules.Move(index, index + 1);
                 }
