@@ -77,7 +77,7 @@ namespace Tekla.Structures.Drawing
     public class DrawingHandler
     {
         /// <summary>
-        /// The drawing open in the editor, null when none; as the example and the tests set it.
+        /// The drawing open in the editor, null when none; as the example sets it.
         /// </summary>
         public static Drawing ActiveDrawing;
 

@@ -61,7 +61,7 @@ namespace Tekla.Structures.Model
     public static class ProjectInfo
     {
         /// <summary>
-        /// The project's base points, as the example and the tests set them.
+        /// The project's base points, as the example sets them.
         /// </summary>
         public static readonly List<BasePoint> BasePoints = new List<BasePoint>();
 
