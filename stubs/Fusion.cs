@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 
 namespace Fusion
 {
@@ -26,6 +27,15 @@ namespace Fusion
             Initialize();
         }
 
+        /// <summary>
+        /// The command that calls this view model's public method of that name with the command
+        /// parameter, so a view binds a command handler as {Binding [MethodName]}.
+        /// </summary>
+        public ICommand this[string methodName]
+        {
+            get { return new MethodCommand(this, methodName); }
+        }
+
         protected virtual void Initialize()
         {
         }
@@ -35,6 +45,34 @@ namespace Fusion
             var handler = PropertyChanged;
             if (handler != null)
                 handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    internal sealed class MethodCommand : ICommand
+    {
+        private readonly object target;
+        private readonly string methodName;
+
+        public MethodCommand(object target, string methodName)
+        {
+            this.target = target;
+            this.methodName = methodName;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            target.GetType().GetMethod(methodName).Invoke(target, new[] { parameter });
         }
     }
 
