@@ -244,6 +244,8 @@ namespace Dwg.UI.ViewModels
             // Ascending order, so moving a block up shifts the top item first and the others
             // follow. With selected indices 0 and 1, nothing moves, because index 0 stays where it
             // is and a rule does not pass a selected rule above it.
+            // The rule above is read from the list as moved so far, so the rules of a block
+            // that moves follow its top rule.
             foreach (var index in selectedIndices.OrderByDescending(a => a).Reverse())
             {
                 if (index > 0 && !this.selectedRules.Contains(this.Rules[index - 1]))
@@ -270,6 +272,8 @@ namespace Dwg.UI.ViewModels
             {
                 // -1 means the selected item is no longer in Rules; the last rule cannot move
                 // down, nor can a rule pass a selected rule below it.
+                // The rule below is read from the list as moved so far, so the rules of a block
+                // that moves follow its bottom rule.
                 if (index != -1 && index < this.Rules.Count - 1 && !this.selectedRules.Contains(this.Rules[index + 1]))
                 {
                     this.Rules.Move(index, index + 1);
