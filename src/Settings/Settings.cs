@@ -85,7 +85,7 @@ namespace Dwg.UI.Settings
         }
 
         // Lists the following data directories
-        //   CurrentNegModel\attributes
+        //   CurrentModel\attributes
         //   XS_PROJECT
         //   XS_FIRM
         //   XS_DRIVER
@@ -167,10 +167,10 @@ namespace Dwg.UI.Settings
                             // linework update, whatever the file says.
                             UpdateExisting = EnableLineworkOption() &&
                                              reader.GetAttribute("UpdateExisting") == "true";
-                            var cooridnateString = reader.GetAttribute("CoordinatesToUse");
-                            if ((cooridnateString != null) && (cooridnateString.Length > 0))
+                            var coordinateString = reader.GetAttribute("CoordinatesToUse");
+                            if ((coordinateString != null) && (coordinateString.Length > 0))
                             {
-                                CoordinateStringToUse = cooridnateString;
+                                CoordinateStringToUse = coordinateString;
                             }
                             else
                             {

@@ -306,9 +306,9 @@ namespace Dwg.UI.ViewModels
             // With one rule selected, the copy goes right below the original.
             if (this.SelectedRules.Count > 1)
             {
-                foreach (var currenRule in this.selectedRules)
+                foreach (var currentRule in this.selectedRules)
                 {
-                    int index = this.Rules.IndexOf(currenRule);
+                    int index = this.Rules.IndexOf(currentRule);
 
                     if (index != -1)
                     {
@@ -363,9 +363,9 @@ namespace Dwg.UI.ViewModels
         {
             // Each item is looked up by reference at the moment of removal, so earlier removals do
             // not change which rules are deleted.
-            foreach (var currenRule in this.selectedRules)
+            foreach (var currentRule in this.selectedRules)
             {
-                int index = this.Rules.IndexOf(currenRule);
+                int index = this.Rules.IndexOf(currentRule);
 
                 if (index != -1)
                 {
