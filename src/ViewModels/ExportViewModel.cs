@@ -108,11 +108,11 @@ namespace Dwg.UI.ViewModels
                 // Commas are read as decimal points, so "2,5" is stored as "2.5". Only positive
                 // values are kept. "0", "-1" and "abc" leave the previous value, because
                 // AllowDecimalPoint allows no sign.
-                double temp = 0;
-                string helper = value.Replace(',', '.');
-                if (double.TryParse(helper, NumberStyles.AllowDecimalPoint, NumberFormatInfo.InvariantInfo, out temp))
-                    if (temp > 0)
-                        scaleValue = helper;
+                double scale = 0;
+                string scaleText = value.Replace(',', '.');
+                if (double.TryParse(scaleText, NumberStyles.AllowDecimalPoint, NumberFormatInfo.InvariantInfo, out scale))
+                    if (scale > 0)
+                        scaleValue = scaleText;
                 // Raised even when the input was rejected, so the bound text box re-reads and
                 // shows the kept value.
                 RaisePropertyChanged("ScaleValue");
@@ -511,14 +511,14 @@ namespace Dwg.UI.ViewModels
             // They get the prefix that VersionConverter expects, so "vAC15" becomes
             // "Dwg.UI.DwgFileVersion.vAC15".
             FileVersions =
-                new System.Collections.ObjectModel.ReadOnlyCollection<string>( // ReSharper disable once PossibleNullReferenceException StringArray
+                new ReadOnlyCollection<string>(
                     Enum.GetNames(typeof(DwgVersion)).Where(s => s.StartsWith("vA") && StringComparer.InvariantCulture.Compare(s, "vAC15") >= 0)
                         .Select(s => "Dwg.UI.DwgFileVersion." + s)
                         .ToList());
-            var ft = new List<string>();
-            ft.Add("DWG");
-            ft.Add("DXF");
-            FileTypes = new ReadOnlyCollection<string>(ft);
+            var fileTypes = new List<string>();
+            fileTypes.Add("DWG");
+            fileTypes.Add("DXF");
+            FileTypes = new ReadOnlyCollection<string>(fileTypes);
             // Setting "DWG" also sets the extension to ".dwg".
             FileType = FileTypes.First();
             FileVersion = "Dwg.UI.DwgFileVersion.vAC24";
