@@ -26,7 +26,7 @@ namespace Dwg.UI.ViewModels
         private ObservableCollection<RuleItemViewModel> selectedRules = new ObservableCollection<RuleItemViewModel>();
         private bool isSaveNameValid;
         private string ruleset = string.Empty;
-        private ObservableCollection<string> layers = new ObservableCollection<string>(new List<string>());
+        private ObservableCollection<string> layers = new ObservableCollection<string>();
         private string templateFilename = string.Empty;
         private ImageSource previewImage;
 
@@ -246,7 +246,7 @@ namespace Dwg.UI.ViewModels
             // is and a rule does not pass a selected rule above it.
             // The rule above is read from the list as moved so far, so the rules of a block
             // that moves follow its top rule.
-            foreach (var index in selectedIndices.OrderByDescending(a => a).Reverse())
+            foreach (var index in selectedIndices.OrderBy(a => a))
             {
                 if (index > 0 && !this.selectedRules.Contains(this.Rules[index - 1]))
                 {
